@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Extension;
 using Symenex.IQ.Build;
 using Symenex.IQ.Build.SettingsAssistant;
 using Symenex.IncompleteItems.SettingsAssistant;

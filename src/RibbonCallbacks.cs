@@ -141,6 +141,22 @@ namespace Symenex.IncompleteItems
             selection.Select();
         }
 
+        /// <summary>
+        /// Decides the spaces around the marker from the character left of the selection's start
+        /// and the one right of its end.
+        /// </summary>
+        private void GetLeftAndRightSpace(out string leftSpace, out string rightSpace)
+        {
+            var selection = _wordApp.Selection;
+            var leftRange = selection.Range;
+            leftRange.SetRange(Math.Max(selection.Start - 1, 0), selection.Start);
+            var rightRange = selection.Range;
+            rightRange.SetRange(selection.End, selection.End + 1);
+            var cursor = new Cursor(leftRange.Text, rightRange.Text);
+            leftSpace = GetLeftSpace(cursor);
+            rightSpace = GetRightSpace(cursor);
+        }
+
         private string GetLeftSpace(Cursor cursor)
         {
             var leftSpace = string.Empty;

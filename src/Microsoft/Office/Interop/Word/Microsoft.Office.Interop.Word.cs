@@ -14,6 +14,13 @@ namespace Microsoft.Office.Interop.Word
     [TypeIdentifier()]
     public interface Range
     {
+        string Text
+        {
+            [DispId(0)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+
         Font Font
         {
             [DispId(5)]
@@ -60,6 +67,12 @@ public interface Selection
 		set;
 	}
 
+	int End
+	{
+		[DispId(4)]
+		get;
+	}
+
 	Font Font
 	{
 		[DispId(5)]
@@ -91,6 +104,35 @@ public interface Selection
 		ref object Transform);
 
 	#endregion
+}
+
+[ComImport()]
+[Guid("00020970-0000-0000-C000-000000000046")]
+[TypeIdentifier()]
+public interface Application
+{
+	Selection Selection
+	{
+		[DispId(5)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		get;
+	}
+}
+
+[ComImport()]
+[Guid("00020952-0000-0000-C000-000000000046")]
+[TypeIdentifier()]
+public interface Font
+{
+	string Name
+	{
+		[DispId(142)]
+		[return: MarshalAs(UnmanagedType.BStr)]
+		get;
+		[DispId(142)]
+		[param: In(), MarshalAs(UnmanagedType.BStr)]
+		set;
+	}
 }
 
 [TypeIdentifier("00020905-0000-0000-c000-000000000046", 

@@ -104,10 +104,10 @@ namespace Symenex.IncompleteItems
             _wordApp.Selection.InsertXML(xmlDocument.InnerXml, ref transform);
             collapseDirection = WdCollapseDirection.wdCollapseStart;
             _wordApp.Selection.Collapse(ref collapseDirection);
+            ApplyExistingFontToInsertion(documentFragment, existingFont);
             _wordApp.Selection.Text = leftSpace;
             collapseDirection = WdCollapseDirection.wdCollapseStart;
             _wordApp.Selection.Collapse(ref collapseDirection);
-            ApplyExistingFontToInsertion(documentFragment, existingFont);
             SetSelectionAfterInsertedMarker(leftSpace, documentFragment, rightSpace);
         }
 
@@ -120,8 +120,8 @@ namespace Symenex.IncompleteItems
         {
             var start = _wordApp.Selection.Start;
             var textExtendedIQ = new TextExtendedIQ(markerToBeInserted, eCompareTypeSpacesHyphenes.TreatAllHyphensAsNonRequired);
-            // Relies on the selection being collapsed at the marker's start. At that point the
-            // left space has just been inserted there, so the range begins at the left space.
+            // Relies on the selection being collapsed at the marker's start, before the left space
+            // is inserted there.
             var end = textExtendedIQ.CharacterList.Count;
             var range =  _wordApp.Selection.Range;
             range.SetRange(start, start + end);

@@ -212,7 +212,10 @@ namespace Symenex.IQ.Build
         /// <summary>
         /// True for numbering typed as text; the stand-in reads only Word's own numbering.
         /// </summary>
-        public bool NumberingPattern { get; internal set; }
+        public bool NumberingPattern
+        {
+            get { return false; }
+        }
 
         public ParagraphPositionIQ Position { get; private set; }
 

@@ -63,12 +63,9 @@ namespace Symenex.IQ.Build
     {
         public IQEventArgs(string text, eDocumentObject documentObject, eDocumentOperation documentOperation, object value, GroupWordsIQ groupWordsIQ, Dispatcher dispatcher)
         {
-            DocumentObject = documentObject;
             DocumentOperation = documentOperation;
             GroupWordsIQ = groupWordsIQ;
         }
-
-        public eDocumentObject DocumentObject { get; private set; }
 
         public eDocumentOperation DocumentOperation { get; private set; }
 

@@ -91,8 +91,9 @@ The user data is read from and saved to " ;
             var dataObjectIQ = new DataObjectIQ(TermDefinitionStorage.LoadFromDisk());
             foreach (var settingsAssistant in container.ResolveAll<ISettingsAssistant>())
             {
-                Console.WriteLine("{0}: runs {1}", settingsAssistant.GetType().Name, settingsAssistant.IsRun(dataObjectIQ));
-                if (settingsAssistant.IsRun(dataObjectIQ))
+                var isRun = settingsAssistant.IsRun(dataObjectIQ);
+                Console.WriteLine("{0}: runs {1}", settingsAssistant.GetType().Name, isRun);
+                if (isRun)
                 {
                     var recommendedSettings = (SettingsAssistant.IIncompleteItemsRecommendedSettings)settingsAssistant.Run(dataObjectIQ, null);
                     foreach (var item in recommendedSettings.Settings.IncompleteItems)

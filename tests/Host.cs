@@ -47,9 +47,14 @@ namespace Symenex.IncompleteItems.Tests
 
         public static CheckerHost Locate(string body, params IncompleteItem[] items)
         {
+            return Locate(Document(body), items);
+        }
+
+        public static XmlDocument Document(string body)
+        {
             var document = new XmlDocument { PreserveWhitespace = true };
             document.LoadXml("<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>" + body + "</w:body></w:document>");
-            return Locate(document, items);
+            return document;
         }
 
         /// <summary>

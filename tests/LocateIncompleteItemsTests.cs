@@ -102,11 +102,8 @@ namespace Symenex.IncompleteItems.Tests
         [Fact]
         public void DescriptionIsCutAtTheMaximumLength()
         {
-            var document = new XmlDocument();
-            document.LoadXml("<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>" +
-                             Paragraph(Text("[TBD] long text")) + Paragraph(Text("[TBD]")) + "</w:body></w:document>");
             StoreUserData(true, false, Marker("[TBD]"));
-            var host = new CheckerHost(document, TermDefinitionStorage.LoadFromDisk()) { MaxLengthDescription = 9 };
+            var host = new CheckerHost(Document(Paragraph(Text("[TBD] long text")) + Paragraph(Text("[TBD]"))), TermDefinitionStorage.LoadFromDisk()) { MaxLengthDescription = 9 };
 
             var items = host.Run().GroupsWordsIQ.Single().GroupsWordsIQ;
 

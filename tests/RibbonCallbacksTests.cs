@@ -59,7 +59,7 @@ namespace Symenex.IncompleteItems.Tests
         [Fact]
         public void StartAndEndPatternsGoInWithThreeSpacesBetween()
         {
-            Assert.Equal("a {{   }} |b", Insert("a|b", StartAndEnd("{{", "}}")));
+            Assert.Equal("a <<   >> |b", Insert("a|b", StartAndEnd("<<", ">>")));
         }
 
         [Fact]

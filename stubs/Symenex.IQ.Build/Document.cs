@@ -5,6 +5,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Symenex.SDS.Attributes;
 
@@ -356,23 +359,42 @@ namespace Symenex.IQ.Build
     {
         private const string Namespace = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
 
+        private static readonly Regex Run = new Regex(@"<w:r[\s>].*?</w:r>", RegexOptions.Singleline);
+
         /// <summary>
-        /// Runs and text outside runs, in order; a fragment that is not XML is plain text.
+        /// Runs and text outside runs, in order; where the fragment is not XML, the text outside
+        /// its runs is plain text.
         /// </summary>
         public static List<CharacterIQ> ReadFragment(string fragment)
         {
             var document = new XmlDocument { PreserveWhitespace = true };
+            const string fragmentFormat = "<fragment xmlns:w=\"{0}\">{1}</fragment>";
             try
             {
-                document.LoadXml(string.Format("<fragment xmlns:w=\"{0}\">{1}</fragment>", Namespace, fragment));
+                document.LoadXml(string.Format(fragmentFormat, Namespace, fragment));
             }
             catch (XmlException)
             {
-                return PlainCharacters(fragment).ToList();
+                document.LoadXml(string.Format(fragmentFormat, Namespace, EscapeTextOutsideRuns(fragment)));
             }
             return document.DocumentElement.ChildNodes.Cast<XmlNode>()
                            .SelectMany(node => node.LocalName == "r" ? ReadRun((XmlElement)node) : node is XmlCharacterData ? PlainCharacters(node.Value) : Enumerable.Empty<CharacterIQ>())
                            .ToList();
+        }
+
+        /// <summary>
+        /// The fragment with its runs kept as markup and the text around them escaped.
+        /// </summary>
+        public static string EscapeTextOutsideRuns(string fragment)
+        {
+            var escaped = new StringBuilder();
+            var end = 0;
+            foreach (Match run in Run.Matches(fragment))
+            {
+                escaped.Append(SecurityElement.Escape(fragment.Substring(end, run.Index - end))).Append(run.Value);
+                end = run.Index + run.Length;
+            }
+            return escaped.Append(SecurityElement.Escape(fragment.Substring(end))).ToString();
         }
 
         public static IEnumerable<CharacterIQ> ReadRun(XmlElement run)

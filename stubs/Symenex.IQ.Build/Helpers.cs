@@ -1,8 +1,8 @@
 // Stand-in for the maker's Symenex.Helpers, which no registry serves: the checks around Word's
 // cursor, and the WordML document that Word's InsertXML takes.
 using System.Linq;
-using System.Security;
 using System.Xml;
+using Symenex.IQ.Build;
 
 namespace Symenex.Helpers
 {
@@ -53,7 +53,7 @@ namespace Symenex.Helpers
 
     /// <summary>
     /// Wraps a fragment of runs, plain text or both in a WordprocessingML 2003 document of one
-    /// paragraph; text outside runs gets a run of its own.
+    /// paragraph; text outside runs, even where it is not XML, gets a run of its own.
     /// </summary>
     public class WordXmlDocumentCreator
     {
@@ -75,7 +75,7 @@ namespace Symenex.Helpers
             }
             catch (XmlException)
             {
-                document.LoadXml(string.Format(documentFormat, WordMlNamespace, SecurityElement.Escape(_documentFragment)));
+                document.LoadXml(string.Format(documentFormat, WordMlNamespace, WordMl.EscapeTextOutsideRuns(_documentFragment)));
             }
             var paragraph = document.DocumentElement.FirstChild.FirstChild;
             foreach (var text in paragraph.ChildNodes.OfType<XmlCharacterData>().ToList())

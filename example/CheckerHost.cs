@@ -53,10 +53,15 @@ namespace Symenex.IncompleteItems.Example
         }
 
         /// <summary>
-        /// The menu entry's action on a result, run only where its enabling check allows it.
+        /// The menu entry's action on a result, run only where the result offers the add-in's menu
+        /// and the entry's enabling check allows it.
         /// </summary>
         public bool RunMenuCommand(string command, GroupWordsIQ groupWordsIQ)
         {
+            if (!groupWordsIQ.ShowMarkIncompleteMenu)
+            {
+                return false;
+            }
             var entry = Result.DataDelegates.Values.Single(commands => commands.ContainsKey(command))[command];
             return ((Function_Bool_1P_GroupWordsIQ)entry[1])(groupWordsIQ) && ((Function_Bool_1P_GroupWordsIQ)entry[0])(groupWordsIQ);
         }

@@ -37,12 +37,13 @@ namespace Symenex.IncompleteItems.Tests
         [Fact]
         public void OnlyMarkerResultsOfferTheMarkIncompleteMenu()
         {
-            var host = Locate(Paragraph(Text("[TBD] {{name}}")), Marker("[TBD]"), StartAndEnd("{{", "}}"));
-
+            var host = Locate(Paragraph(Text("[TBD] <<name>>")), Marker("[TBD]"), StartAndEnd("<<", ">>"));
+            var before = Found(host.Result);
             var menus = host.Result.GroupsWordsIQ.ToDictionary(group => group.Text, group => group.GroupsWordsIQ.Single().ShowMarkIncompleteMenu);
 
             Assert.True(menus["[TBD]"]);
-            Assert.False(menus["{{}}"]);
+            Assert.False(host.RunMenuCommand("MARK_AS_COMPLETE", host.Result.GroupsWordsIQ.Single(group => group.Text == "<<>>").GroupsWordsIQ.Single()));
+            Assert.Equal(before, Found(host.Result));
         }
     }
 }

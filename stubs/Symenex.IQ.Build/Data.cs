@@ -170,7 +170,7 @@ namespace Symenex.IQ.Build
 
         public void SetProperty(string name, string value)
         {
-            var row = Tables["Properties"].Rows.Cast<DataRow>().FirstOrDefault(property => (string)property["Name"] == name);
+            var row = PropertyRow(name);
             if (row == null)
             {
                 Tables["Properties"].Rows.Add(name, value);
@@ -183,8 +183,13 @@ namespace Symenex.IQ.Build
 
         internal bool GetProperty(string name, bool missingValue)
         {
-            var row = Tables["Properties"].Rows.Cast<DataRow>().FirstOrDefault(property => (string)property["Name"] == name);
+            var row = PropertyRow(name);
             return row == null ? missingValue : bool.Parse((string)row["Value"]);
+        }
+
+        private DataRow PropertyRow(string name)
+        {
+            return Tables["Properties"].Rows.Cast<DataRow>().FirstOrDefault(property => (string)property["Name"] == name);
         }
 
         public void Save()

@@ -367,25 +367,31 @@ namespace Symenex.IQ.Build
         /// </summary>
         public static List<CharacterIQ> ReadFragment(string fragment)
         {
-            var document = new XmlDocument { PreserveWhitespace = true };
-            const string fragmentFormat = "<fragment xmlns:w=\"{0}\">{1}</fragment>";
-            try
-            {
-                document.LoadXml(string.Format(fragmentFormat, Namespace, fragment));
-            }
-            catch (XmlException)
-            {
-                document.LoadXml(string.Format(fragmentFormat, Namespace, EscapeTextOutsideRuns(fragment)));
-            }
+            var document = LoadFragment(fragment, text => string.Format("<fragment xmlns:w=\"{0}\">{1}</fragment>", Namespace, text));
             return document.DocumentElement.ChildNodes.Cast<XmlNode>()
                            .SelectMany(node => node.LocalName == "r" ? ReadRun((XmlElement)node) : node is XmlCharacterData ? PlainCharacters(node.Value) : Enumerable.Empty<CharacterIQ>())
                            .ToList();
         }
 
         /// <summary>
-        /// The fragment with its runs kept as markup and the text around them escaped.
+        /// Loads the fragment inside the markup that wrap puts around it; where that is not XML,
+        /// the fragment's runs stay markup and the text around them is escaped.
         /// </summary>
-        public static string EscapeTextOutsideRuns(string fragment)
+        public static XmlDocument LoadFragment(string fragment, Func<string, string> wrap)
+        {
+            var document = new XmlDocument { PreserveWhitespace = true };
+            try
+            {
+                document.LoadXml(wrap(fragment));
+            }
+            catch (XmlException)
+            {
+                document.LoadXml(wrap(EscapeTextOutsideRuns(fragment)));
+            }
+            return document;
+        }
+
+        private static string EscapeTextOutsideRuns(string fragment)
         {
             var escaped = new StringBuilder();
             var end = 0;

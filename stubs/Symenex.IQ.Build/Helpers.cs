@@ -67,16 +67,8 @@ namespace Symenex.Helpers
 
         public XmlDocument GetWordMlXmlDocument()
         {
-            var document = new XmlDocument { PreserveWhitespace = true };
             const string documentFormat = "<w:wordDocument xmlns:w=\"{0}\"><w:body><w:p>{1}</w:p></w:body></w:wordDocument>";
-            try
-            {
-                document.LoadXml(string.Format(documentFormat, WordMlNamespace, _documentFragment));
-            }
-            catch (XmlException)
-            {
-                document.LoadXml(string.Format(documentFormat, WordMlNamespace, WordMl.EscapeTextOutsideRuns(_documentFragment)));
-            }
+            var document = WordMl.LoadFragment(_documentFragment, fragment => string.Format(documentFormat, WordMlNamespace, fragment));
             var paragraph = document.DocumentElement.FirstChild.FirstChild;
             foreach (var text in paragraph.ChildNodes.OfType<XmlCharacterData>().ToList())
             {

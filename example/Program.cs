@@ -109,17 +109,27 @@ The user data is read from and saved to " ;
 
         private static void Insert(string textWithCursor, int itemNumber)
         {
-            const string fontName = "Arial";
-            var cursor = textWithCursor.IndexOf('|');
-            var text = textWithCursor.Remove(cursor, 1);
             var item = new SettingsFactory(new AdapterFactory(TermDefinitionStorage.LoadFromDisk())).CreateIncompleteItemsSettings().IncompleteItems[itemNumber - 1];
-            var word = new WordDocument(text, fontName, cursor, cursor);
+            WordDocument word;
+            var result = InsertAtCursor(textWithCursor, item, out word);
+            var cursor = textWithCursor.IndexOf('|');
+            var inserted = Enumerable.Range(cursor, result.Length - textWithCursor.Length).Select(word.FontNameAt).Distinct();
+            Console.WriteLine("Inserted {0}: {1}", Describe(item), result);
+            Console.WriteLine("Font of the inserted text: {0}", string.Join(", ", inserted));
+        }
+
+        /// <summary>
+        /// Word's part: inserts the item at the '|' in text set in Arial, and returns Word's text
+        /// with '|' at the cursor.
+        /// </summary>
+        public static string InsertAtCursor(string textWithCursor, IncompleteItem item, out WordDocument word)
+        {
+            var cursor = textWithCursor.IndexOf('|');
+            word = new WordDocument(textWithCursor.Remove(cursor, 1), "Arial", cursor, cursor);
             var ribbonCallbacks = new RibbonCallbacks();
             ribbonCallbacks.Word(word.Application);
             ribbonCallbacks.MarkIncomplete(item);
-            var inserted = Enumerable.Range(cursor, word.DocumentText.Length - text.Length).Select(word.FontNameAt).Distinct();
-            Console.WriteLine("Inserted {0}: {1}", Describe(item), word.DocumentText.Insert(word.Start, "|"));
-            Console.WriteLine("Font of the inserted text: {0}", string.Join(", ", inserted));
+            return word.DocumentText.Insert(word.Start, "|");
         }
 
         private static string Describe(IncompleteItem item)

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Linq;
+using Symenex.IncompleteItems.Example;
 using Symenex.IQ.Build;
 using Symenex.IQ.Build.IncompleteItems.Settings;
 using Symenex.WordStandIn;
@@ -10,24 +11,10 @@ namespace Symenex.IncompleteItems.Tests
 {
     public class RibbonCallbacksTests
     {
-        /// <summary>
-        /// Inserts the item at the '|' in text set in Arial, and returns Word's text with '|' at the
-        /// cursor.
-        /// </summary>
-        private static string Insert(string textWithCursor, IncompleteItem item, out WordDocument word)
-        {
-            var cursor = textWithCursor.IndexOf('|');
-            word = new WordDocument(textWithCursor.Remove(cursor, 1), "Arial", cursor, cursor);
-            var ribbonCallbacks = new RibbonCallbacks();
-            ribbonCallbacks.Word(word.Application);
-            ribbonCallbacks.MarkIncomplete(item);
-            return word.DocumentText.Insert(word.Start, "|");
-        }
-
         private static string Insert(string textWithCursor, IncompleteItem item)
         {
             WordDocument word;
-            return Insert(textWithCursor, item, out word);
+            return Program.InsertAtCursor(textWithCursor, item, out word);
         }
 
         [Fact]
@@ -35,7 +22,7 @@ namespace Symenex.IncompleteItems.Tests
         {
             WordDocument word;
 
-            Assert.Equal("Name [TBD] |here.", Insert("Name|here.", Marker("[TBD]"), out word));
+            Assert.Equal("Name [TBD] |here.", Program.InsertAtCursor("Name|here.", Marker("[TBD]"), out word));
             Assert.All(Enumerable.Range(0, word.DocumentText.Length), position => Assert.Equal("Arial", word.FontNameAt(position)));
         }
 

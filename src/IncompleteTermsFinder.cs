@@ -809,7 +809,7 @@ namespace Symenex.IncompleteItems
                         {
                             currentIndexInPattern = 1;
                             firstCharacterOfMatch = characterIQ;
-                            previousCharacterInText = null;
+                            previousCharacterInText = characterIQ;
                         }
                         else if(previousCharacterInText!= null && previousCharacterInText.NextCharacter == characterIQ)
                         {

@@ -53,8 +53,8 @@ namespace Symenex.IncompleteItems
                 IAdapterFactory adapterFactory = new AdapterFactory(dataSet);
                 ISettingsFactory settingsFactory = new SettingsFactory(adapterFactory);
                 var settings = settingsFactory.CreateIncompleteItemsSettings();
-                var word = new MarkIncompleteContextMenuWindow(this) { DataContext = settings, WindowStartupLocation = WindowStartupLocation.Manual };
-                word.Show();
+                var menuWindow = new MarkIncompleteContextMenuWindow(this) { DataContext = settings, WindowStartupLocation = WindowStartupLocation.Manual };
+                menuWindow.Show();
             }
         }
 

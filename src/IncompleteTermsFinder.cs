@@ -733,8 +733,8 @@ namespace Symenex.IncompleteItems
         {
             for (int index = incompleteTermsForFixedPattern.Count - 1; index >= 0; index -= 2)
             {
-                CharacterIQ startCharacterIQ = incompleteTermsForFixedPattern[index];
-                CharacterIQ endCharacterIQ = incompleteTermsForFixedPattern[index - 1];
+                CharacterIQ endCharacterIQ = incompleteTermsForFixedPattern[index];
+                CharacterIQ startCharacterIQ = incompleteTermsForFixedPattern[index - 1];
 
                 if (endCharacterIQ == startCharacterIQ)
                 {

@@ -118,8 +118,7 @@ namespace Symenex.IncompleteItems
         private static bool CheckIfNavigationActive(GroupWordsIQ groupWordsIQ)
         {
             // A null word list counts as inactive, so this never throws on a group without words.
-            var check = groupWordsIQ.Words != null && groupWordsIQ.Words.Count > 0;
-            return check;
+            return groupWordsIQ.Words != null && groupWordsIQ.Words.Count > 0;
         }
 
         private static void LoadResultsIncompleteItems(DataResult dataResult, IEnumerable<DescriptionIQ> descriptionsIQ, Comparison<GroupWordsIQ> comparisonGroups,
@@ -134,8 +133,7 @@ namespace Symenex.IncompleteItems
             {
                 // Reorder the list 
                 descriptionIQ.Definitions.Sort(comparisonGroups);
-                var definitionsIQ = descriptionIQ.Definitions;
-                foreach (var definitionIQ in definitionsIQ)
+                foreach (var definitionIQ in descriptionIQ.Definitions)
                 {
                     GroupWordsIQ tempGroupWordsIQ;
 

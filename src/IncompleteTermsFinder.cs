@@ -324,10 +324,9 @@ namespace Symenex.IncompleteItems
             int currentIndexInEndingPattern = 0;
             foreach (WordIQ wordIQ in termsWithEndPattern)
             {
-                foreach (CharacterIQ characterIQ in wordIQ.CharactersList)
+                foreach (CharacterIQ characterFromText in wordIQ.CharactersList)
                 {
                     CharacterIQ characterFromPattern = endPattern[currentIndexInEndingPattern];
-                    CharacterIQ characterFromText = characterIQ;
 
                     if (currentIndexInEndingPattern + 1 < endPattern.Count && characterFromText.NextCharacter.Character == endPattern[currentIndexInEndingPattern + 1].Character)
                     {
@@ -346,7 +345,7 @@ namespace Symenex.IncompleteItems
                         {
                             // End hits record the last character of the end pattern.
                             // RevertStartingAndEndingCharacters relies on that.
-                            endingCharacters.Add(characterIQ);
+                            endingCharacters.Add(characterFromText);
                             currentIndexInEndingPattern = 0;
                         }
                         else
